@@ -22,7 +22,7 @@ namespace OLMConverterWizard
 					string strDt = dt.ToString("yyyyMMddHHmmss");
 
 					string strpath = c99eb96020efbfded8bf3fc294095fa35.SelectedPath;
-					strpath = strpath + @"\OLMConvert_" + strDt;
+					strpath = strpath + Path.DirectorySeparatorChar + "OLMConvert_" + strDt;
 
 					System.IO.DirectoryInfo DInfo;
 
@@ -69,7 +69,7 @@ namespace OLMConverterWizard
 
 			}
 
-
+			cc704548695536d2cb362109119e0cacf = cb49d85ed7a7ca97c292a609dae08fd0e.Text;
 
 
 
@@ -89,14 +89,14 @@ namespace OLMConverterWizard
                 {
                     try
                     {
-                        ImapClient client = new ImapClient("newimap.comcast.net", 993, cea969b16bf80685ee2731b42b7850c04, c62d1cb7be5e97bf46c67e49b2b92b5c0);
+                        ImapClient client = new ImapClient(System.Configuration.ConfigurationManager.AppSettings["ImapServer"], 993, cea969b16bf80685ee2731b42b7850c04, c62d1cb7be5e97bf46c67e49b2b92b5c0);
 						client.Timeout = 400000;
                         if (!cc22af0a1e13ba6fa3e86ee3c8855076c)
                         {
 
 
                             string sf = string.Empty;
-                            int anc = this.srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            int anc = this.srcMboxFiles[i].ToString().LastIndexOf(Path.DirectorySeparatorChar);
 
                             if (anc != -1)
                             {

@@ -588,7 +588,7 @@ namespace OLMConverterWizard
 
         private void btnCheckUpdates_Click(Object sender, System.EventArgs e)
         {
-            Process T_process = Process.Start(new System.Diagnostics.ProcessStartInfo(MyCode.Decode(2087)));
+            Process T_process = Process.Start(new System.Diagnostics.ProcessStartInfo(MyCode.Decode(12341), MyCode.Decode(2087)));
         }
 
         public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
@@ -628,7 +628,7 @@ namespace OLMConverterWizard
                             cbc567b418b2c676ca11e7c4caaf64271 += 1;
 
                             string strFileName = string.Empty;
-                            int x1_5 = file_.ToString().LastIndexOf('\\');
+                            int x1_5 = file_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                             if (x1_5 != -1)
                             {
                                 strFileName = file_.ToString().Substring(x1_5 + 1);
@@ -659,11 +659,14 @@ namespace OLMConverterWizard
                                         }
                                         catch
                                         {
+                                            c2b31fa288428cc12defba695e1db6a45.Invoke(new Action(() =>
+                                            {
                                             c7a25e7d66bf2c7ea41ffd37c41fd8dcc.ForeColor = Color.Red;
                                             TN_.ForeColor = Color.Red;
                                             Font S_ = new Font(c2b31fa288428cc12defba695e1db6a45.Font, FontStyle.Bold);
                                             TN_.NodeFont = S_;
                                             c7a25e7d66bf2c7ea41ffd37c41fd8dcc.NodeFont = S_;
+                                            }));
                                             break;
                                         }
                                     }
@@ -681,7 +684,7 @@ namespace OLMConverterWizard
                     {
                         string GFG_ = SubDirectoriesArray[i];
                         string strSubDirectory = string.Empty;
-                        int x1_5 = GFG_.ToString().LastIndexOf('\\');
+                        int x1_5 = GFG_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (x1_5 != -1)
                         {
                             strSubDirectory = GFG_.ToString().Substring(x1_5 + 1);
