@@ -9,6 +9,8 @@ if [ -f "$D/dovecot.conf" ]; then dovecot -c "$D/dovecot.conf" stop 2>/dev/null 
 rm -rf "$D" && mkdir -p "$D/mail" && chmod 755 "$D" && chown nobody:nogroup "$D/mail"
 openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=localhost -addext subjectAltName=DNS:localhost \
     -days 365 -keyout "$D/key.pem" -out "$D/cert.pem" 2>/dev/null
+# cert-sync drops a new certificate whose file name (the subject hash) an older one holds: remove that first
+rm -f "$HOME/.config/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$D/cert.pem").0"
 cert-sync --user "$D/cert.pem" >/dev/null
 echo 'olmtest:{PLAIN}secret' > "$D/users"
 cat > "$D/dovecot.conf" <<CONF
