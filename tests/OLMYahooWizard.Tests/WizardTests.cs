@@ -184,7 +184,7 @@ namespace OLMYahooWizard.Tests
         public void Cancel_StopsTheUpload_AndClosingIsRefusedWhileItRuns()
         {
             string folder = NewFolder(), destination = Destination();
-            Olm(Path.Combine(folder, "big.olm"), Enumerable.Range(0, 25).Select(i => Entry(Inbox + "m" + i + ".xml", Message("n" + i))).ToArray());
+            Olm(Path.Combine(folder, "big.olm"), Enumerable.Range(0, 200).Select(i => Entry("Local/F" + i / 25 + "/m" + i + ".xml", Message("n" + i))).ToArray());
             using (Wizard wizard = new Wizard())
             {
                 wizard.LoadSources(folder);
@@ -200,11 +200,7 @@ namespace OLMYahooWizard.Tests
                 Assert.True(wizard.Window.Visible);
             }
             using (ImapClient server = Server())
-            {
-                IMailFolder inbox = server.GetFolder(destination + "/big/" + Inbox.TrimEnd('/'));
-                inbox.Status(StatusItems.Count);
-                Assert.InRange(inbox.Count, 0, 24);
-            }
+                Assert.Throws<FolderNotFoundException>(() => server.GetFolder(destination + "/big/Local/F7"));
         }
 
         [Fact]
