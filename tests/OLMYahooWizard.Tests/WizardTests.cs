@@ -241,7 +241,7 @@ namespace OLMYahooWizard.Tests
         [Fact]
         public void ViewFile_OpensTheDestination_ClosesTheOtherForms_AndOpensEachPst()
         {
-            string destination = NewFolder(), pst = Path.Combine(destination, "mail.pst");
+            string destination = Directory.CreateDirectory(Path.Combine(NewFolder(), "my mail")).FullName, pst = Path.Combine(destination, "mail.pst");
             File.WriteAllBytes(pst, new byte[] { 0x21, 0x42, 0x44, 0x4E, 0 });
             using (Wizard wizard = new Wizard())
             {

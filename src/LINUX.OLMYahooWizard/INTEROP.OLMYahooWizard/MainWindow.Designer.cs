@@ -384,6 +384,7 @@ namespace OLMConverterWizard
                                                         string FileName = theEntry_Read.Name.Substring(i + 1);
                                                         FileName = FileName.Replace('<', '_');
                                                         FileName = FileName.Replace('>', '_');
+                                                        FileName = FileName.Replace('\\', '_');
                                                         string fileName = strTempFolderPath;
                                                         fileName = fileName + MyCode.Decode(11378) + FileName;
                                                         if (System.IO.File.Exists(fileName)) System.IO.File.Delete(fileName);
@@ -574,7 +575,7 @@ namespace OLMConverterWizard
             {
                 if (System.IO.File.Exists(MyCode.Decode(12341)))
                 {
-                    var process = Process.Start(MyCode.Decode(12341), cc704548695536d2cb362109119e0cacf);
+                    var process = Process.Start(MyCode.Decode(12341), "\"" + cc704548695536d2cb362109119e0cacf + "\"");
                     process.WaitForExit();
                     CloseAllPreviousFormsOpended();
                     bool b = ImportToOutlook();

@@ -200,7 +200,7 @@ namespace OLMConverterWizard
             if (Directory.Exists(cc704548695536d2cb362109119e0cacf))
                 foreach (string strPst in Directory.GetFiles(cc704548695536d2cb362109119e0cacf, "*.pst"))
                 {
-                    Process.Start(MyCode.Decode(12341), strPst);
+                    Process.Start(MyCode.Decode(12341), "\"" + strPst + "\"");
                     opened = true;
                 }
             return opened;
@@ -235,7 +235,7 @@ namespace OLMConverterWizard
             foreach (XmlElement attachment in email.SelectNodes("OPFMessageCopyAttachmentList/messageAttachment"))
             {
                 string strUrl = attachment.GetAttribute("OPFAttachmentURL");
-                string strFile = Path.Combine(Path.GetDirectoryName(strXmlPath), strUrl.Substring(strUrl.LastIndexOf('/') + 1).Replace('<', '_').Replace('>', '_'));
+                string strFile = Path.Combine(Path.GetDirectoryName(strXmlPath), strUrl.Substring(strUrl.LastIndexOf('/') + 1).Replace('<', '_').Replace('>', '_').Replace('\\', '_'));
                 if (File.Exists(strFile))
                     body.Attachments.Add(attachment.GetAttribute("OPFAttachmentName"), File.ReadAllBytes(strFile), ContentType.Parse(attachment.GetAttribute("OPFAttachmentContentType")));
             }
