@@ -75,7 +75,7 @@ namespace OLMConverterWizard
                         {
                             try
                             {
-                                if (cc22af0a1e13ba6fa3e86ee3c8855076c)
+                                if (stopUpload)
                                     break; //if Close button pressed
 
                                 IS_OUTBOX = false;
@@ -202,7 +202,7 @@ namespace OLMConverterWizard
                                         strShownFolder = strShownFolder.Remove(0, strShownFolder.Length - 40);
                                         strShownFolder = MyCode.Decode(2162) + strShownFolder;
                                     }
-                                    c53682d0c66f71bdd7ea4bdc734baef8e = strShownFolder;
+                                    shownFolder = strShownFolder;
                                     string StrFolderName = string.Concat(strFolder);
                                     int iFolderCount = 1;
 
@@ -336,7 +336,7 @@ namespace OLMConverterWizard
                                     int MessageCount_Current = 0;
                                     try
                                     {
-                                        if (cc22af0a1e13ba6fa3e86ee3c8855076c) break; //if Close button pressed
+                                        if (stopUpload) break; //if Close button pressed
                                         bool Flag_OK = true;
 
                                         if (iSavingType == 11)
@@ -517,14 +517,14 @@ namespace OLMConverterWizard
             {
                 string strMsg;
                 MessageBoxButtons strButtons;
-                if (cfa51fbabff27a034a4ed08c96a7230d6 != null)
+                if (uploadThread != null)
                 {
                     {
-                        cfa51fbabff27a034a4ed08c96a7230d6?.Suspend();
+                        uploadThread?.Suspend();
                         strMsg = MyCode.Decode(12095);
                         strButtons = MessageBoxButtons.OK;
-                        DialogResult result = MessageBox.Show(strMsg, c2b165321bba8cb2f2949d40c2123a333, strButtons, MessageBoxIcon.Warning);
-                        cfa51fbabff27a034a4ed08c96a7230d6?.Resume();
+                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, strButtons, MessageBoxIcon.Warning);
+                        uploadThread?.Resume();
                         e.Cancel = true;
                     }
                     return;
@@ -534,7 +534,7 @@ namespace OLMConverterWizard
                     {
                         strMsg = MyCode.Decode(12271);
                         strButtons = MessageBoxButtons.YesNo;
-                        DialogResult result = MessageBox.Show(strMsg, c2b165321bba8cb2f2949d40c2123a333, strButtons, MessageBoxIcon.Question);
+                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, strButtons, MessageBoxIcon.Question);
                         //*** If yes close all window there
                         if (result == System.Windows.Forms.DialogResult.Yes)
                         {
@@ -575,7 +575,7 @@ namespace OLMConverterWizard
             {
                 if (System.IO.File.Exists(MyCode.Decode(12341)))
                 {
-                    var process = Process.Start(MyCode.Decode(12341), "\"" + cc704548695536d2cb362109119e0cacf + "\"");
+                    var process = Process.Start(MyCode.Decode(12341), "\"" + destinationPath + "\"");
                     process.WaitForExit();
                     CloseAllPreviousFormsOpended();
                     bool b = ImportToOutlook();
@@ -594,18 +594,18 @@ namespace OLMConverterWizard
 
         public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
-            caca4d7ed5b920266be05ba492402c794.Text = strSource + MyCode.Decode(12366);
-            if (c2b31fa288428cc12defba695e1db6a45.Nodes.Count == 0)
+            lblStatus.Text = strSource + MyCode.Decode(12366);
+            if (tvSource.Nodes.Count == 0)
             {
-                c7a25e7d66bf2c7ea41ffd37c41fd8dcc = c2b31fa288428cc12defba695e1db6a45.Nodes.Add(strSource, strSource, iImage, yImage);
-                c2b31fa288428cc12defba695e1db6a45.SelectedNode = c2b31fa288428cc12defba695e1db6a45.Nodes[0];
-                bool dw___ = c2b31fa288428cc12defba695e1db6a45.Focus();
+                lastAddedNode = tvSource.Nodes.Add(strSource, strSource, iImage, yImage);
+                tvSource.SelectedNode = tvSource.Nodes[0];
+                bool dw___ = tvSource.Focus();
             }
             else
             {
-                c7a25e7d66bf2c7ea41ffd37c41fd8dcc = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                lastAddedNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
             }
-            c2b31fa288428cc12defba695e1db6a45.ExpandAll();
+            tvSource.ExpandAll();
         }
 
         private void DoEnumenration(string xStrDirectoryPath, TreeNode TnTreeNode)
@@ -621,12 +621,12 @@ namespace OLMConverterWizard
                     string[] FilesInDir = System.IO.Directory.GetFiles(xStrDirectoryPath, MyCode.Decode(12411), System.IO.SearchOption.TopDirectoryOnly);
                     for (int i = 0; i < FilesInDir.Length; i++)
                     {
-                        if (cdbf376ee3edb55559682486e1ef575af)
+                        if (stopScan)
                             break;
                         file_ = FilesInDir[i] as string;
                         if (file_.ToLower().EndsWith(MyCode.Decode(12418)))
                         {
-                            cbc567b418b2c676ca11e7c4caaf64271 += 1;
+                            olmFileCount += 1;
 
                             string strFileName = string.Empty;
                             int x1_5 = file_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
@@ -634,9 +634,9 @@ namespace OLMConverterWizard
                             {
                                 strFileName = file_.ToString().Substring(x1_5 + 1);
                             }
-                            object D_ = c2b31fa288428cc12defba695e1db6a45.Invoke(new Add(Add1), TnTreeNode, strFileName, 19, 20);
+                            object D_ = tvSource.Invoke(new Add(Add1), TnTreeNode, strFileName, 19, 20);
 
-                            TreeNode TN_ = c7a25e7d66bf2c7ea41ffd37c41fd8dcc;
+                            TreeNode TN_ = lastAddedNode;
                             using (var TreeFile_File_KEY_ = System.IO.File.OpenRead(file_))
                             {
                                 ZipInputStream s_ = new ZipInputStream(TreeFile_File_KEY_);
@@ -660,13 +660,13 @@ namespace OLMConverterWizard
                                         }
                                         catch
                                         {
-                                            c2b31fa288428cc12defba695e1db6a45.Invoke(new Action(() =>
+                                            tvSource.Invoke(new Action(() =>
                                             {
-                                            c7a25e7d66bf2c7ea41ffd37c41fd8dcc.ForeColor = Color.Red;
+                                            lastAddedNode.ForeColor = Color.Red;
                                             TN_.ForeColor = Color.Red;
-                                            Font S_ = new Font(c2b31fa288428cc12defba695e1db6a45.Font, FontStyle.Bold);
+                                            Font S_ = new Font(tvSource.Font, FontStyle.Bold);
                                             TN_.NodeFont = S_;
-                                            c7a25e7d66bf2c7ea41ffd37c41fd8dcc.NodeFont = S_;
+                                            lastAddedNode.NodeFont = S_;
                                             }));
                                             break;
                                         }
@@ -706,8 +706,8 @@ namespace OLMConverterWizard
                             }
                             if (Is_ == true) //if at least one .olm exist in sub folder
                             {
-                                object D_ = c2b31fa288428cc12defba695e1db6a45.Invoke(new Add(Add1), TnTreeNode, strSubDirectory, 6, 6);
-                                TreeNode TN_ = c7a25e7d66bf2c7ea41ffd37c41fd8dcc;
+                                object D_ = tvSource.Invoke(new Add(Add1), TnTreeNode, strSubDirectory, 6, 6);
+                                TreeNode TN_ = lastAddedNode;
                                 this.DoEnumenration(GFG_, TN_);
                             }
                         }

@@ -66,16 +66,16 @@ namespace OLMYahooWizard.Tests
 
         public void LoadSources(string folder)
         {
-            Get<FolderBrowserDialog>("c99eb96020efbfded8bf3fc294095fa35").SelectedPath = folder;
+            Get<FolderBrowserDialog>("folderBrowserDialog").SelectedPath = folder;
             Press("btnSource");
             Answer("OK");
-            Until(() => Get<Label>("caca4d7ed5b920266be05ba492402c794").Text.EndsWith("found"));
+            Until(() => Get<Label>("lblStatus").Text.EndsWith("found"));
         }
 
         /// <summary>The node at a path below the source folder, e.g. "a.olm/Accounts".</summary>
         public TreeNode Node(string path)
         {
-            TreeNode node = Get<TreeView>("c2b31fa288428cc12defba695e1db6a45").Nodes[0];
+            TreeNode node = Get<TreeView>("tvSource").Nodes[0];
             foreach (string name in path.Split('/'))
                 node = node?.Nodes[name];
             return node;
@@ -85,7 +85,7 @@ namespace OLMYahooWizard.Tests
         {
             Do(() =>
             {
-                Get<TextBox>("cb49d85ed7a7ca97c292a609dae08fd0e").Text = destination;
+                Get<TextBox>("txtDestination").Text = destination;
                 Get<TextBox>("txtUser").Text = "olmtest";
                 Get<TextBox>("txtPassword").Text = password;
             });

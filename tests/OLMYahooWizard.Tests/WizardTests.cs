@@ -37,7 +37,7 @@ namespace OLMYahooWizard.Tests
             using (Wizard wizard = new Wizard())
             {
                 Assert.Equal("OLM Yahoo Wizard", wizard.Window.Text);
-                Assert.True(wizard.Get<TreeView>("c2b31fa288428cc12defba695e1db6a45").CheckBoxes);
+                Assert.True(wizard.Get<TreeView>("tvSource").CheckBoxes);
                 string[] buttons = wizard.Window.Controls.OfType<Button>().Where(b => b.Visible && b.Enabled).Select(b => b.Text).ToArray();
                 Assert.Equal(new[] { "Select source folder...", "Browse...", "Upload", "Cancel", "View file", "Check for updates" }, buttons);
             }
@@ -54,12 +54,12 @@ namespace OLMYahooWizard.Tests
             using (Wizard wizard = new Wizard())
             {
                 wizard.LoadSources(folder);
-                TreeNode root = wizard.Get<TreeView>("c2b31fa288428cc12defba695e1db6a45").Nodes.Cast<TreeNode>().Single();
+                TreeNode root = wizard.Get<TreeView>("tvSource").Nodes.Cast<TreeNode>().Single();
                 Assert.Equal(folder, root.Text);
                 Assert.Equal(new[] { "a.olm", "a.olm/Accounts", "a.olm/Accounts/me", "a.olm/Accounts/me/com.microsoft.__Messages",
                     "a.olm/Accounts/me/com.microsoft.__Messages/Inbox", "a.olm/Accounts/me/com.microsoft.__Messages/Sent",
                     "sub", "sub/deeper", "sub/deeper/b.olm", "sub/deeper/b.olm/Local", "sub/deeper/b.olm/Local/Drafts" }, Paths(root.Nodes));
-                Assert.Equal("2 .olm file(s) found", wizard.Get<Label>("caca4d7ed5b920266be05ba492402c794").Text);
+                Assert.Equal("2 .olm file(s) found", wizard.Get<Label>("lblStatus").Text);
             }
         }
 
@@ -212,14 +212,14 @@ namespace OLMYahooWizard.Tests
                 wizard.Press("btnBrowse");
                 Answer("Save", dialog => dialog.Controls.OfType<ComboBox>().First(c => c.Text.StartsWith("mbox-")).Text = file);
                 wizard.Do(() => { });
-                Assert.Equal(file, wizard.Get<TextBox>("cb49d85ed7a7ca97c292a609dae08fd0e").Text);
-                Assert.Equal(file, wizard.Get<string>("cc704548695536d2cb362109119e0cacf"));
+                Assert.Equal(file, wizard.Get<TextBox>("txtDestination").Text);
+                Assert.Equal(file, wizard.Get<string>("destinationPath"));
 
                 wizard.Press("btnBrowse");
                 Answer("Cancel");
                 wizard.Do(() => { });
-                Assert.Equal(file, wizard.Get<TextBox>("cb49d85ed7a7ca97c292a609dae08fd0e").Text);
-                Assert.Equal(file, wizard.Get<string>("cc704548695536d2cb362109119e0cacf"));
+                Assert.Equal(file, wizard.Get<TextBox>("txtDestination").Text);
+                Assert.Equal(file, wizard.Get<string>("destinationPath"));
             }
         }
 
@@ -245,7 +245,7 @@ namespace OLMYahooWizard.Tests
             File.WriteAllBytes(pst, new byte[] { 0x21, 0x42, 0x44, 0x4E, 0 });
             using (Wizard wizard = new Wizard())
             {
-                typeof(MainWindow).GetField("cc704548695536d2cb362109119e0cacf", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, destination);
+                typeof(MainWindow).GetField("destinationPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, destination);
                 Form other = new Form();
                 wizard.Do(other.Show);
                 wizard.Press("btnViewFile");
