@@ -453,7 +453,7 @@ namespace OLMConverterWizard
                                                 {
                                                     if (File.Exists(StrFileName_TextFile) && flag_IS_UNREAD == false && flag_IS_READ == false)
                                                     {
-                                                        TestEncode(StrFileName_TextFile, StrFileName_TextFile_KEY);
+                                                        ConvertToEml(StrFileName_TextFile, StrFileName_TextFile_KEY);
                                                     }
                                                     else
                                                     {
@@ -592,7 +592,7 @@ namespace OLMConverterWizard
             Process T_process = Process.Start(new System.Diagnostics.ProcessStartInfo(MyCode.Decode(12341), MyCode.Decode(2087)));
         }
 
-        public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void AddNode(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             lblStatus.Text = strSource + MyCode.Decode(12366);
             if (tvSource.Nodes.Count == 0)
@@ -634,7 +634,7 @@ namespace OLMConverterWizard
                             {
                                 strFileName = file_.ToString().Substring(x1_5 + 1);
                             }
-                            object D_ = tvSource.Invoke(new Add(Add1), TnTreeNode, strFileName, 19, 20);
+                            object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strFileName, 19, 20);
 
                             TreeNode TN_ = lastAddedNode;
                             using (var TreeFile_File_KEY_ = System.IO.File.OpenRead(file_))
@@ -648,7 +648,7 @@ namespace OLMConverterWizard
                                         var FolderNameInformation_ = theEntry_.Name;
                                         if (theEntry_.IsDirectory && FolderNameInformation_.IndexOf(MyCode.Decode(11610), 0) == -1)
                                         {
-                                            this.DoEnumenration_(theEntry_.Name, TN_);
+                                            this.AddEntryFolders(theEntry_.Name, TN_);
                                         }
                                         theEntry_ = s_.GetNextEntry();
                                     }
@@ -706,7 +706,7 @@ namespace OLMConverterWizard
                             }
                             if (Is_ == true) //if at least one .olm exist in sub folder
                             {
-                                object D_ = tvSource.Invoke(new Add(Add1), TnTreeNode, strSubDirectory, 6, 6);
+                                object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strSubDirectory, 6, 6);
                                 TreeNode TN_ = lastAddedNode;
                                 this.DoEnumenration(GFG_, TN_);
                             }

@@ -138,7 +138,7 @@ namespace OLMConverterWizard
                     catch (Exception err1)
                     {
                         DialogResult tmp = MessageBox.Show(err1.Message);
-                        DisableInterfaceToNotCoverting();
+                        EnableInterfaceAfterConverting();
                         return;
                     }
                 }
@@ -150,7 +150,7 @@ namespace OLMConverterWizard
 
                 string h = this.txtDestination.Text.Trim();
                 sh = sh + " \n" + h;
-                DisableInterfaceToNotCoverting();
+                EnableInterfaceAfterConverting();
                 DialogResult descr = MainWindow.TopMostMessageBox.Show(sh, wizardCaption);
                 if (caf682524035ff9125ef14b7f5a2118be)
                 {
@@ -162,7 +162,7 @@ namespace OLMConverterWizard
             catch (Exception err)
             {
                 MessageBox.Show(err.Message);
-                DisableInterfaceToNotCoverting();
+                EnableInterfaceAfterConverting();
             }
 
         }

@@ -99,7 +99,7 @@ namespace OLMConverterWizard
             stopScan = false;
             new Thread(() =>
             {
-                tvSource.Invoke(new Add(Add1), null, strSource, 6, 6);
+                tvSource.Invoke(new Add(AddNode), null, strSource, 6, 6);
                 DoEnumenration(strSource, lastAddedNode);
                 Invoke(new Action(() => lblStatus.Text = olmFileCount + " .olm file(s) found"));
             }) { IsBackground = true }.Start();
@@ -157,7 +157,7 @@ namespace OLMConverterWizard
                 control.Enabled = enabled;
         }
 
-        void DisableInterfaceToNotCoverting()
+        void EnableInterfaceAfterConverting()
         {
             uploadThread = null;
             Invoke(new Action(() => EnableInterface(true)));
@@ -169,19 +169,19 @@ namespace OLMConverterWizard
         }
 
         // Adds the nodes of a zip directory entry (a/b/c/) below the .olm node, reusing those already there.
-        void DoEnumenration_(string strEntryName, TreeNode TnTreeNode)
+        void AddEntryFolders(string strEntryName, TreeNode TnTreeNode)
         {
             tvSource.Invoke(new Action(() =>
             {
                 foreach (string strFolder in strEntryName.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    TreeNode TN_ = TnTreeNode.Nodes[strFolder];
-                    if (TN_ == null)
+                    TreeNode folderNode = TnTreeNode.Nodes[strFolder];
+                    if (folderNode == null)
                     {
-                        Add1(TnTreeNode, strFolder, 6, 6);
-                        TN_ = lastAddedNode;
+                        AddNode(TnTreeNode, strFolder, 6, 6);
+                        folderNode = lastAddedNode;
                     }
-                    TnTreeNode = TN_;
+                    TnTreeNode = folderNode;
                 }
             }));
         }
@@ -208,7 +208,7 @@ namespace OLMConverterWizard
 
         // An OLM message (<emails><email>…) to an .eml file; attachments are taken from the folder of the XML,
         // where ReadFolderStructure has extracted them.
-        void TestEncode(string strXmlPath, string strEmlPath)
+        void ConvertToEml(string strXmlPath, string strEmlPath)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(strXmlPath);
