@@ -221,11 +221,11 @@ namespace OLMConverterWizard
                                                     iFolderCount = FileName_KEY.IndexOf('\\');
                                                     if (iFolderCount != -1)
                                                     {
-                                                        string strFolderLevel_Step1 = FileName_KEY.Substring(0, iFolderCount);
-                                                        int ss111 = strFolderLevel_Step1.IndexOf('!', 0); //remove after !
-                                                        if (ss111 != -1)
+                                                        string strFolderLevel = FileName_KEY.Substring(0, iFolderCount);
+                                                        int indexOfExclamation = strFolderLevel.IndexOf('!', 0); //remove after !
+                                                        if (indexOfExclamation != -1)
                                                         {
-                                                            strFolderLevel_Step1 = strFolderLevel_Step1.Remove(ss111, strFolderLevel_Step1.Length - ss111);
+                                                            strFolderLevel = strFolderLevel.Remove(indexOfExclamation, strFolderLevel.Length - indexOfExclamation);
                                                         }
                                                         try
                                                         {
@@ -233,7 +233,7 @@ namespace OLMConverterWizard
                                                             for (int xx = 0; xx < listAddedDestination.Count; xx++)
                                                             {
                                                                 string strCntentsName = listAddedDestination[xx];
-                                                                if (strCntentsName.IndexOf(folderPath + '/' + strFolderLevel_Step1, StringComparison.Ordinal) != -1)
+                                                                if (strCntentsName.IndexOf(folderPath + '/' + strFolderLevel, StringComparison.Ordinal) != -1)
                                                                 {
                                                                     _flag_Contains = true;
                                                                     break;
@@ -241,7 +241,7 @@ namespace OLMConverterWizard
                                                             }
                                                             if (_flag_Contains == false)
                                                             {
-                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                                 try
                                                                 {
                                                                     clientImap_.CreateFolder(folderPath);
@@ -265,29 +265,29 @@ namespace OLMConverterWizard
                                                                 catch { }
                                                             }
                                                             else
-                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                         }
                                                         catch
                                                         {
-                                                            folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                            folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                         }
                                                         FileName_KEY = FileName_KEY.Remove(0, iFolderCount + 1);
                                                     }
                                                     else
                                                     {
-                                                        int indexofstep2 = FileName_KEY.IndexOf('!', 0);
-                                                        if (indexofstep2 != -1) //remove info afterg !
+                                                        int indexOfExclamation = FileName_KEY.IndexOf('!', 0);
+                                                        if (indexOfExclamation != -1) //remove info afterg !
                                                         {
-                                                            FileName_KEY = FileName_KEY.Remove(indexofstep2, FileName_KEY.Length - indexofstep2);
+                                                            FileName_KEY = FileName_KEY.Remove(indexOfExclamation, FileName_KEY.Length - indexOfExclamation);
                                                         }
-                                                        string strFolderLevel_Step1 = FileName_KEY;
+                                                        string strFolderLevel = FileName_KEY;
                                                         try
                                                         {
                                                             bool _flag_Contains = false;
                                                             for (int xx = 0; xx < listAddedDestination.Count; xx++)
                                                             {
                                                                 string strCntentsName = listAddedDestination[xx];
-                                                                if (strCntentsName.IndexOf(folderPath + '/' + strFolderLevel_Step1, StringComparison.Ordinal) != -1)
+                                                                if (strCntentsName.IndexOf(folderPath + '/' + strFolderLevel, StringComparison.Ordinal) != -1)
                                                                 {
                                                                     _flag_Contains = true;
                                                                     break;
@@ -295,7 +295,7 @@ namespace OLMConverterWizard
                                                             }
                                                             if (_flag_Contains == false)
                                                             {
-                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                                 try
                                                                 {
                                                                     clientImap_.CreateFolder(folderPath);
@@ -320,12 +320,12 @@ namespace OLMConverterWizard
                                                             }
                                                             else
                                                             {
-                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                                folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                             }
                                                         }
                                                         catch
                                                         {
-                                                            folderPath = string.Concat(folderPath, '/', strFolderLevel_Step1);
+                                                            folderPath = string.Concat(folderPath, '/', strFolderLevel);
                                                         }
                                                         break;
                                                     }
@@ -516,14 +516,14 @@ namespace OLMConverterWizard
             try
             {
                 string strMsg;
-                MessageBoxButtons strButtons;
+                MessageBoxButtons buttons;
                 if (uploadThread != null)
                 {
                     {
                         uploadThread?.Suspend();
                         strMsg = MyCode.Decode(12095);
-                        strButtons = MessageBoxButtons.OK;
-                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, strButtons, MessageBoxIcon.Warning);
+                        buttons = MessageBoxButtons.OK;
+                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, buttons, MessageBoxIcon.Warning);
                         uploadThread?.Resume();
                         e.Cancel = true;
                     }
@@ -533,17 +533,17 @@ namespace OLMConverterWizard
                 {
                     {
                         strMsg = MyCode.Decode(12271);
-                        strButtons = MessageBoxButtons.YesNo;
-                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, strButtons, MessageBoxIcon.Question);
+                        buttons = MessageBoxButtons.YesNo;
+                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, buttons, MessageBoxIcon.Question);
                         //*** If yes close all window there
                         if (result == System.Windows.Forms.DialogResult.Yes)
                         {
-                            foreach (Process objA in Process.GetProcesses())
+                            foreach (Process process in Process.GetProcesses())
                             {
-                                string Name_Process = objA.ProcessName.ToLower();
+                                string Name_Process = process.ProcessName.ToLower();
                                 if (Name_Process.Contains(MyCode.Decode(12312)))
                                 {
-                                    objA.Kill();
+                                    process.Kill();
                                 }
                             }
                         }
@@ -629,14 +629,14 @@ namespace OLMConverterWizard
                             olmFileCount += 1;
 
                             string strFileName = string.Empty;
-                            int x1_5 = file_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
-                            if (x1_5 != -1)
+                            int indexOfSeparator = file_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                            if (indexOfSeparator != -1)
                             {
-                                strFileName = file_.ToString().Substring(x1_5 + 1);
+                                strFileName = file_.ToString().Substring(indexOfSeparator + 1);
                             }
                             object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strFileName, 19, 20);
 
-                            TreeNode TN_ = lastAddedNode;
+                            TreeNode olmNode = lastAddedNode;
                             using (var TreeFile_File_KEY_ = System.IO.File.OpenRead(file_))
                             {
                                 ZipInputStream s_ = new ZipInputStream(TreeFile_File_KEY_);
@@ -648,7 +648,7 @@ namespace OLMConverterWizard
                                         var FolderNameInformation_ = theEntry_.Name;
                                         if (theEntry_.IsDirectory && FolderNameInformation_.IndexOf(MyCode.Decode(11610), 0) == -1)
                                         {
-                                            this.AddEntryFolders(theEntry_.Name, TN_);
+                                            this.AddEntryFolders(theEntry_.Name, olmNode);
                                         }
                                         theEntry_ = s_.GetNextEntry();
                                     }
@@ -663,10 +663,10 @@ namespace OLMConverterWizard
                                             tvSource.Invoke(new Action(() =>
                                             {
                                             lastAddedNode.ForeColor = Color.Red;
-                                            TN_.ForeColor = Color.Red;
-                                            Font S_ = new Font(tvSource.Font, FontStyle.Bold);
-                                            TN_.NodeFont = S_;
-                                            lastAddedNode.NodeFont = S_;
+                                            olmNode.ForeColor = Color.Red;
+                                            Font boldFont = new Font(tvSource.Font, FontStyle.Bold);
+                                            olmNode.NodeFont = boldFont;
+                                            lastAddedNode.NodeFont = boldFont;
                                             }));
                                             break;
                                         }
@@ -683,32 +683,32 @@ namespace OLMConverterWizard
                     var SubDirectoriesArray = System.IO.Directory.GetDirectories(xStrDirectoryPath, MyCode.Decode(12411), System.IO.SearchOption.TopDirectoryOnly);
                     for (int i = 0; i < SubDirectoriesArray.Length; i++)
                     {
-                        string GFG_ = SubDirectoriesArray[i];
+                        string strSubDirectoryPath = SubDirectoriesArray[i];
                         string strSubDirectory = string.Empty;
-                        int x1_5 = GFG_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
-                        if (x1_5 != -1)
+                        int indexOfSeparator = strSubDirectoryPath.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                        if (indexOfSeparator != -1)
                         {
-                            strSubDirectory = GFG_.ToString().Substring(x1_5 + 1);
+                            strSubDirectory = strSubDirectoryPath.ToString().Substring(indexOfSeparator + 1);
                         }
                         //checks if the subdirectory includes files. if not, then it is left out of the tree because we can't do anything
-                        string[] filesFILES = System.IO.Directory.GetFiles(GFG_, MyCode.Decode(12411), System.IO.SearchOption.AllDirectories);
-                        if ((filesFILES.Length > 0))
+                        string[] FilesInSubDir = System.IO.Directory.GetFiles(strSubDirectoryPath, MyCode.Decode(12411), System.IO.SearchOption.AllDirectories);
+                        if ((FilesInSubDir.Length > 0))
                         {
-                            bool Is_ = false;
-                            for (int J_ = 0; J_ < filesFILES.Length; J_++)
+                            bool hasOlm = false;
+                            for (int j = 0; j < FilesInSubDir.Length; j++)
                             {
-                                string file_ = filesFILES[J_];
+                                string file_ = FilesInSubDir[j];
                                 if (file_.ToLower().EndsWith(MyCode.Decode(12418)))
                                 {
-                                    Is_ = true;
+                                    hasOlm = true;
                                     break;
                                 }
                             }
-                            if (Is_ == true) //if at least one .olm exist in sub folder
+                            if (hasOlm == true) //if at least one .olm exist in sub folder
                             {
                                 object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strSubDirectory, 6, 6);
-                                TreeNode TN_ = lastAddedNode;
-                                this.DoEnumenration(GFG_, TN_);
+                                TreeNode folderNode = lastAddedNode;
+                                this.DoEnumenration(strSubDirectoryPath, folderNode);
                             }
                         }
                     }

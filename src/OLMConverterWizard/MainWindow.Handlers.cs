@@ -95,24 +95,24 @@ namespace OLMConverterWizard
                         {
 
 
-                            string sf = string.Empty;
-                            int anc = this.srcMboxFiles[i].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                            string strOlmName = string.Empty;
+                            int indexOfSeparator = this.srcMboxFiles[i].ToString().LastIndexOf(Path.DirectorySeparatorChar);
 
-                            if (anc != -1)
+                            if (indexOfSeparator != -1)
                             {
-                                sf = this.srcMboxFiles[i].ToString().Substring(anc + 1);
-                                sf = sf.Substring(0, sf.Length - 4);
+                                strOlmName = this.srcMboxFiles[i].ToString().Substring(indexOfSeparator + 1);
+                                strOlmName = strOlmName.Substring(0, strOlmName.Length - 4);
                             }
 
-                            string rns = this.txtDestination.Text.ToString();
+                            string strRemoteFolder = this.txtDestination.Text.ToString();
                             try
                             {
-                                rns = rns + @"/" + sf;
+                                strRemoteFolder = strRemoteFolder + @"/" + strOlmName;
 
 
-                                if (!client.ExistFolder(rns))
+                                if (!client.ExistFolder(strRemoteFolder))
                                 {
-                                    client.CreateFolder(rns);
+                                    client.CreateFolder(strRemoteFolder);
                                 }
                             }
                             catch
@@ -121,7 +121,7 @@ namespace OLMConverterWizard
 
                             this.currentOlmFile = this.srcMboxFiles[i].ToString();
 
-                            ReadFolderStructure(11, null, rns, this.srcMboxFiles[i].ToString(), sf, client);
+                            ReadFolderStructure(11, null, strRemoteFolder, this.srcMboxFiles[i].ToString(), strOlmName, client);
                         }
                         else
                         {
@@ -144,18 +144,18 @@ namespace OLMConverterWizard
                 }
 
                 
-                string sh;
+                string strMessage;
 
-                if (stopUpload) sh = "Single folder :"; else sh = "Main folder :";
+                if (stopUpload) strMessage = "Single folder :"; else strMessage = "Main folder :";
 
                 string h = this.txtDestination.Text.Trim();
-                sh = sh + " \n" + h;
+                strMessage = strMessage + " \n" + h;
                 EnableInterfaceAfterConverting();
-                DialogResult descr = MainWindow.TopMostMessageBox.Show(sh, wizardCaption);
+                DialogResult descr = MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
                 if (caf682524035ff9125ef14b7f5a2118be)
                 {
-                    sh = "Html body is not imported! \nPlease check details above./";
-                    DialogResult htmlmb = MainWindow.TopMostMessageBox.Show(sh, wizardCaption);
+                    strMessage = "Html body is not imported! \nPlease check details above./";
+                    DialogResult htmlmb = MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
                 }
 
             }
