@@ -49,7 +49,7 @@ namespace OLMConverterWizard
                     else
                     {
                         System.IO.Directory.Delete(strTempFolderPath, true);
-                        System.IO.DirectoryInfo diTheDirectoryWhoseFilesIAmGoingToDelete = System.IO.Directory.CreateDirectory(strTempFolderPath);
+                        System.IO.Directory.CreateDirectory(strTempFolderPath);
                     }
                 }
                 catch { }
@@ -60,16 +60,9 @@ namespace OLMConverterWizard
                         ZipInputStream s = new ZipInputStream(TreeFile);
                         ZipFile zfZipInputStreamSource = new ZipFile(strTreePath);
                         ZipEntry theEntry_Read = s.GetNextEntry();
-                        string FileName_Read = string.Empty;
-                        string StrFolderNameForCreatingSubfolder = string.Empty;
-                        string strFileName_PUT = string.Empty;
-                        string CreateedSubFolder = string.Empty;
-                        bool IS_OUTBOX = false;
-                        bool issent = false;
                         string folderName_Read = string.Empty;
                         string SComplete_FolderName = string.Empty;
                         string FileName_KEY = string.Empty;
-                        MapiCalendar S_APPOINTMENT = null;
                         int ProgressCounter = 0;
                         while ((theEntry_Read != null)) //Reading all olm file data and save in tree folder
                         {
@@ -78,7 +71,6 @@ namespace OLMConverterWizard
                                 if (stopUpload)
                                     break; //if Close button pressed
 
-                                IS_OUTBOX = false;
                                 bool IsSelected = false;
 
                                 FileName_KEY = string.Empty;
@@ -176,11 +168,6 @@ namespace OLMConverterWizard
                                     }
                                 }
                                 catch { }
-                                string strFileExtension = string.Empty;
-                                bool IS_EML_FILE = false;
-                                bool IS_Contacts = false;
-                                if (flag_IS_READ == false && flag_IS_UNREAD == false)
-                                    IS_Contacts = SComplete_FolderName.ToLower().EndsWith(MyCode.Decode(11590));
                                 if (IsSelected && theEntry_Read.IsFile)
                                 {
                                     if (caf682524035ff9125ef14b7f5a2118be && Clear_Counter == 25) break;
@@ -203,7 +190,6 @@ namespace OLMConverterWizard
                                         strShownFolder = MyCode.Decode(2162) + strShownFolder;
                                     }
                                     shownFolder = strShownFolder;
-                                    string StrFolderName = string.Concat(strFolder);
                                     int iFolderCount = 1;
 
                                     int indexOfEntry = FileName_KEY.IndexOf(MyCode.Decode(11610), 0);
@@ -388,7 +374,6 @@ namespace OLMConverterWizard
                                                         string fileName = strTempFolderPath;
                                                         fileName = fileName + MyCode.Decode(11378) + FileName;
                                                         if (System.IO.File.Exists(fileName)) System.IO.File.Delete(fileName);
-                                                        var mss_ = new MemoryStream();
                                                         var fileStream_Take = zfZipInputStreamSource.GetInputStream(theEntry_Read);
                                                         var file = System.IO.File.Create(fileName);
                                                         try
@@ -469,7 +454,7 @@ namespace OLMConverterWizard
                                                     {
                                                         //Ignor file if Size Exceeds 25MB
                                                         var msg_ = MailMessage.Load(StrFileName_TextFile_KEY);
-                                                        MapiMessage item = MapiMessage.FromMailMessage(msg_, MapiConversionOptions.UnicodeFormat);
+                                                        MapiMessage.FromMailMessage(msg_, MapiConversionOptions.UnicodeFormat);
                                                         if (iSavingType == 11)
                                                         {
                                                             try
@@ -523,7 +508,7 @@ namespace OLMConverterWizard
                         uploadThread?.Suspend();
                         strMsg = MyCode.Decode(12095);
                         buttons = MessageBoxButtons.OK;
-                        DialogResult result = MessageBox.Show(strMsg, wizardCaption, buttons, MessageBoxIcon.Warning);
+                        MessageBox.Show(strMsg, wizardCaption, buttons, MessageBoxIcon.Warning);
                         uploadThread?.Resume();
                         e.Cancel = true;
                     }
@@ -578,7 +563,7 @@ namespace OLMConverterWizard
                     var process = Process.Start(MyCode.Decode(12341), "\"" + destinationPath + "\"");
                     process.WaitForExit();
                     CloseAllPreviousFormsOpended();
-                    bool b = ImportToOutlook();
+                    ImportToOutlook();
                 }
             }
             catch
@@ -589,7 +574,7 @@ namespace OLMConverterWizard
 
         private void btnCheckUpdates_Click(Object sender, System.EventArgs e)
         {
-            Process T_process = Process.Start(new System.Diagnostics.ProcessStartInfo(MyCode.Decode(12341), MyCode.Decode(2087)));
+            Process.Start(new System.Diagnostics.ProcessStartInfo(MyCode.Decode(12341), MyCode.Decode(2087)));
         }
 
         public void AddNode(TreeNode treeNodes, string strSource, int iImage, int yImage)
@@ -599,7 +584,7 @@ namespace OLMConverterWizard
             {
                 lastAddedNode = tvSource.Nodes.Add(strSource, strSource, iImage, yImage);
                 tvSource.SelectedNode = tvSource.Nodes[0];
-                bool dw___ = tvSource.Focus();
+                tvSource.Focus();
             }
             else
             {
@@ -612,8 +597,6 @@ namespace OLMConverterWizard
         {
             try
             {
-                string strDir = System.IO.Path.GetTempPath();
-                strDir += MyCode.Decode(11349);
 
                 //Add all single Olm to showing treeview
                 {
@@ -623,18 +606,18 @@ namespace OLMConverterWizard
                     {
                         if (stopScan)
                             break;
-                        file_ = FilesInDir[i] as string;
+                        file_ = FilesInDir[i];
                         if (file_.ToLower().EndsWith(MyCode.Decode(12418)))
                         {
                             olmFileCount += 1;
 
                             string strFileName = string.Empty;
-                            int indexOfSeparator = file_.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                            int indexOfSeparator = file_.LastIndexOf(Path.DirectorySeparatorChar);
                             if (indexOfSeparator != -1)
                             {
-                                strFileName = file_.ToString().Substring(indexOfSeparator + 1);
+                                strFileName = file_.Substring(indexOfSeparator + 1);
                             }
-                            object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strFileName, 19, 20);
+                            tvSource.Invoke(new Add(AddNode), TnTreeNode, strFileName, 19, 20);
 
                             TreeNode olmNode = lastAddedNode;
                             using (var TreeFile_File_KEY_ = System.IO.File.OpenRead(file_))
@@ -685,10 +668,10 @@ namespace OLMConverterWizard
                     {
                         string strSubDirectoryPath = SubDirectoriesArray[i];
                         string strSubDirectory = string.Empty;
-                        int indexOfSeparator = strSubDirectoryPath.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                        int indexOfSeparator = strSubDirectoryPath.LastIndexOf(Path.DirectorySeparatorChar);
                         if (indexOfSeparator != -1)
                         {
-                            strSubDirectory = strSubDirectoryPath.ToString().Substring(indexOfSeparator + 1);
+                            strSubDirectory = strSubDirectoryPath.Substring(indexOfSeparator + 1);
                         }
                         //checks if the subdirectory includes files. if not, then it is left out of the tree because we can't do anything
                         string[] FilesInSubDir = System.IO.Directory.GetFiles(strSubDirectoryPath, MyCode.Decode(12411), System.IO.SearchOption.AllDirectories);
@@ -706,7 +689,7 @@ namespace OLMConverterWizard
                             }
                             if (hasOlm == true) //if at least one .olm exist in sub folder
                             {
-                                object D_ = tvSource.Invoke(new Add(AddNode), TnTreeNode, strSubDirectory, 6, 6);
+                                tvSource.Invoke(new Add(AddNode), TnTreeNode, strSubDirectory, 6, 6);
                                 TreeNode folderNode = lastAddedNode;
                                 this.DoEnumenration(strSubDirectoryPath, folderNode);
                             }

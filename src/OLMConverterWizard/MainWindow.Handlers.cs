@@ -24,9 +24,7 @@ namespace OLMConverterWizard
 					string strpath = folderBrowserDialog.SelectedPath;
 					strpath = strpath + Path.DirectorySeparatorChar + "OLMConvert_" + strDt;
 
-					System.IO.DirectoryInfo DInfo;
-
-					DInfo = System.IO.Directory.CreateDirectory(strpath);
+					System.IO.Directory.CreateDirectory(strpath);
 
 
 					this.txtDestination.Text = strpath;
@@ -104,7 +102,7 @@ namespace OLMConverterWizard
                                 strOlmName = strOlmName.Substring(0, strOlmName.Length - 4);
                             }
 
-                            string strRemoteFolder = this.txtDestination.Text.ToString();
+                            string strRemoteFolder = this.txtDestination.Text;
                             try
                             {
                                 strRemoteFolder = strRemoteFolder + @"/" + strOlmName;
@@ -137,7 +135,7 @@ namespace OLMConverterWizard
                     }
                     catch (Exception err1)
                     {
-                        DialogResult tmp = MessageBox.Show(err1.Message);
+                        MessageBox.Show(err1.Message);
                         EnableInterfaceAfterConverting();
                         return;
                     }
@@ -148,14 +146,13 @@ namespace OLMConverterWizard
 
                 if (stopUpload) strMessage = "Single folder :"; else strMessage = "Main folder :";
 
-                string h = this.txtDestination.Text.Trim();
-                strMessage = strMessage + " \n" + h;
+                strMessage = strMessage + " \n" + this.txtDestination.Text.Trim();
                 EnableInterfaceAfterConverting();
-                DialogResult descr = MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
+                MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
                 if (caf682524035ff9125ef14b7f5a2118be)
                 {
                     strMessage = "Html body is not imported! \nPlease check details above./";
-                    DialogResult htmlmb = MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
+                    MainWindow.TopMostMessageBox.Show(strMessage, wizardCaption);
                 }
 
             }

@@ -23,7 +23,6 @@ namespace OLMConverter
             { 11491, "Unread" },
             { 11516, "cur" },
             { 11533, Sep },
-            { 11590, ".vcf" },
             { 11601, "Root" },
             { 11610, "com.microsoft.__Attachments" },
             { 12062, Sep + "Email_" },

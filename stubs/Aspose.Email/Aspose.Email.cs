@@ -135,10 +135,6 @@ namespace Aspose.Email.Mapi
             return new MapiMessage();
         }
     }
-
-    public class MapiCalendar
-    {
-    }
 }
 
 namespace Aspose.Email.Storage.Pst
